@@ -47,8 +47,8 @@ namespace ObemDesktop
 
             loading.Controls.Add(loadingTitle);
             loading.Controls.Add(loadingNote);
-            Controls.Add(browser);
             Controls.Add(loading);
+            Controls.Add(browser);
 
             loading.Resize += delegate { CenterLoading(); };
             // Starting on Shown lets the loading panel paint before WebView2 starts up.

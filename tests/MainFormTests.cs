@@ -59,7 +59,7 @@ namespace ObemDesktop
         }
 
         [Fact]
-        public void MissingIndexShowsStartupError()
+        public void MissingIndexShowsStartupErrorAbovePage()
         {
             var index = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dist", "index.html");
             File.Move(index, index + ".away");
@@ -71,6 +71,7 @@ namespace ObemDesktop
                     Pump(() => Note(form).StartsWith("Не удалось запустить"));
                     Assert.StartsWith("Не удалось запустить приложение.", Note(form));
                     Assert.Contains("Не найдены файлы приложения.", Note(form));
+                    Assert.True(form.Controls.GetChildIndex(Loading(form)) < form.Controls.GetChildIndex(Browser(form)));
                 }
             }
             finally

@@ -73,13 +73,13 @@ namespace ObemDesktop
             {
                 CenterLoading();
                 await browser.EnsureCoreWebView2Async();
-                var domain = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dist");
-                var index = Path.Combine(domain, "index.html");
+                var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dist");
+                var index = Path.Combine(folder, "index.html");
                 if (!File.Exists(index)) throw new FileNotFoundException("Не найдены файлы приложения.", index);
 
                 browser.CoreWebView2.SetVirtualHostNameToFolderMapping(
                     "app.obem.local",
-                    domain,
+                    folder,
                     CoreWebView2HostResourceAccessKind.Allow);
                 browser.CoreWebView2.Settings.AreDevToolsEnabled = false;
                 browser.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
